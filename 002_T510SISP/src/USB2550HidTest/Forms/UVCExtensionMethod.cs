@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using UVCDeviceControl;
 
 using USB2550HidTest.Forms;
 
