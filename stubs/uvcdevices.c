@@ -127,14 +127,12 @@ int GetDeviceDisplayName(void *instance, int index, char *display_name)
 
 int GetExtensionUnit(void *instance, const char *display_name, int id, unsigned char *content, int *size)
 {
-    unsigned char bytes[MAX_UNIT];
     char path[MAX_PATH];
-    int count = read_unit(display_name, id, bytes, path);
+    int count = read_unit(display_name, id, content, path);
 
     (void)instance;
     if (count < 0)
         return 0;
-    memcpy(content, bytes, count);
     *size = count;
     return 1;
 }
