@@ -167,6 +167,7 @@ namespace FenveVio
                 // A tool still running after 5 s is left running. The next StartBurn's KillProcess
                 // ends it.
                 oProcess.WaitForExit(5000);
+                oProcess.Dispose();
             }
 
             // Every call, pass or fail, waits this fixed 5 s before returning.

@@ -73,9 +73,7 @@ namespace UVCDeviceControl
         }
         public bool SetExtensionUnit( System.Text.StringBuilder strDisplayname , int nID, Byte[] ArrayContent , int nSize)
         {
-            // The native side receives one more than the given size. A caller that filled 4 bytes
-            // passes 4, and the DLL is told 5.
-            return SetExtensionUnit(m_pUVCDeviceControl, strDisplayname , nID, ArrayContent,nSize + 1);
+            return SetExtensionUnit(m_pUVCDeviceControl, strDisplayname , nID, ArrayContent,nSize);
         }
         public bool GetExtensionUnit(System.Text.StringBuilder strDisplayname , int nID, Byte[] ArrayContent , ref int nSize)
         {

@@ -175,8 +175,8 @@ namespace FenvaRa.UVCExtension
         }
 
         /// <summary>
-        /// Sets the first byte of unit 11 to 0x80 and writes the bytes back. Split always yields at
-        /// least one element, so when the read returns nothing a single byte 0x80 is written.
+        /// Sets the first byte of unit 11 to 0x80 and writes the bytes back. A device whose read
+        /// returns nothing is skipped.
         /// </summary>
         public void SetGC553IspMode()
         {
@@ -188,7 +188,7 @@ namespace FenvaRa.UVCExtension
                     {
                         String strExtension = GetExtensionUnit(s, 11);
                         String[] Array = strExtension.Split(' ');
-                        if (Array.Length >= 1)
+                        if (strExtension.Length > 0)
                         {
                             Array[0] = "80";
                             byte[] ArrayByte = new Byte[1024];

@@ -241,10 +241,9 @@ namespace USB2550HidTest.Forms
                     {
                         String strExtension = GetExtensionUnit(sbDeviceId, (int)ValmenoXuId.VALMENO_XU_LED_SET);
                         String[] TmpExtension = strExtension.Split(' ');
-                        // Split always returns at least one element, so this check never skips; an
-                        // empty read still leaves one token, which is replaced by "80" and sent as
-                        // a one-byte write.
-                        if (TmpExtension.Length < 1)
+                        // An empty read leaves one empty token, so the read itself is checked and
+                        // that camera is skipped.
+                        if (strExtension.Length <= 0)
                             continue;
                         // Only byte 0 is replaced, with 0x80, and the remaining bytes of the LED
                         // control are written back as read.
