@@ -6,8 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using UVCDeviceControl;
 
-using USB2550HidTest.Forms;
-
 namespace USB2550HidTest.Forms
 {
     /// <summary>
@@ -37,11 +35,11 @@ namespace USB2550HidTest.Forms
                         // Takes the 4 characters starting at offset 33 of the display name; a name
                         // shorter than 37 characters throws, which the catch turns into a false
                         // return and stops the scan, so devices after it are never listed.
-                        String strSerial = sbNameBuilder.ToString().Substring(33, 4).ToUpper();
+                        String strPid = sbNameBuilder.ToString().Substring(33, 4).ToUpper();
                         // Only names whose upper-cased 4-character field is "0553" or "A553" are
                         // kept; the full display name, not the field, is stored and later used as
                         // the device id.
-                        if (strSerial == "0553" || strSerial == "A553")
+                        if (strPid == "0553" || strPid == "A553")
                             strDeviceList.Add(sbNameBuilder.ToString());
                     }
                 }
@@ -55,9 +53,7 @@ namespace USB2550HidTest.Forms
         {
             try
             {
-                int intCount = 0;
-                intCount = strDeviceList.Count;
-                if (intCount > 0)
+                if (strDeviceList.Count > 0)
                     return true;
             }
             catch (System.Exception) { }
@@ -68,12 +64,12 @@ namespace USB2550HidTest.Forms
         {
             try
             {
-                foreach (String sbDeviceId in strDeviceList)
+                foreach (String strDeviceId in strDeviceList)
                 {            
-                    if (sbDeviceId == null || sbDeviceId.Length <= 0)
+                    if (strDeviceId == null || strDeviceId.Length <= 0)
                         continue;
                     {
-                        String strExtension = GetExtensionUnit(sbDeviceId, (int)ValmenoXuId.VALMENO_XU_LED_SET);
+                        String strExtension = GetExtensionUnit(strDeviceId, (int)ValmenoXuId.VALMENO_XU_LED_SET);
                         // The current LED control value is read first so that every byte after the
                         // first two is sent back unchanged.
                         String[] TmpExtension = strExtension.Split(' ');
@@ -99,8 +95,8 @@ namespace USB2550HidTest.Forms
                             ExtenBuf[dwLength] = Convert.ToByte(tmpValue);
                             dwLength = dwLength + 1;
                         }
-                        StringBuilder sbDevId = new StringBuilder(sbDeviceId.Length);
-                        sbDevId.Append(sbDeviceId);
+                        StringBuilder sbDevId = new StringBuilder(strDeviceId.Length);
+                        sbDevId.Append(strDeviceId);
                         UVCDeviceControl.SetExtensionUnit(sbDevId, (int)ValmenoXuId.VALMENO_XU_LED_SET, ExtenBuf, dwLength);
                         Thread.Sleep(500);
                         // A second write with byte 1 set to 0 follows after 500 ms, so the light
@@ -125,9 +121,8 @@ namespace USB2550HidTest.Forms
                     case 1:
                         // Results of all listed cameras are concatenated into one string with no
                         // separator, so two cameras give twice the digits.
-                        foreach (String sbDeviceId in strDeviceList)
+                        foreach (String CurrentDevice in strDeviceList)
                         {
-                            String CurrentDevice = sbDeviceId;
                             if (CurrentDevice == null || CurrentDevice.Length <= 0)
                                 continue;
                             String strExtension = GetExtensionUnit(CurrentDevice, (int)ValmenoXuId.VALMENO_XU_VALMENO_INFOMATION);
@@ -164,9 +159,8 @@ namespace USB2550HidTest.Forms
                         }
                         break;
                     case 2:
-                        foreach (String sbDeviceId in strDeviceList)
+                        foreach (String CurrentDevice in strDeviceList)
                         {
-                            String CurrentDevice = sbDeviceId;
                             if (CurrentDevice == null || CurrentDevice.Length <= 0)
                                 continue;
                             String strExtension = GetExtensionUnit(CurrentDevice, (int)ValmenoXuId.VALMENO_XU_VALMENO_INFOMATION);
@@ -191,9 +185,8 @@ namespace USB2550HidTest.Forms
                         }
                         break;
                     case 3:
-                        foreach (String sbDeviceId in strDeviceList)
+                        foreach (String CurrentDevice in strDeviceList)
                         {
-                            String CurrentDevice = sbDeviceId;
                             if (CurrentDevice == null || CurrentDevice.Length <= 0)
                                 continue;
                             String strExtension = GetExtensionUnit(CurrentDevice, (int)ValmenoXuId.VALMENO_XU_VALMENO_INFOMATION);
@@ -234,12 +227,12 @@ namespace USB2550HidTest.Forms
         {
             try
             {              
-                foreach (String sbDeviceId in strDeviceList)
+                foreach (String strDeviceId in strDeviceList)
                 {
-                    if (sbDeviceId == null || sbDeviceId.Length <= 0)
+                    if (strDeviceId == null || strDeviceId.Length <= 0)
                         continue;
                     {
-                        String strExtension = GetExtensionUnit(sbDeviceId, (int)ValmenoXuId.VALMENO_XU_LED_SET);
+                        String strExtension = GetExtensionUnit(strDeviceId, (int)ValmenoXuId.VALMENO_XU_LED_SET);
                         String[] TmpExtension = strExtension.Split(' ');
                         // An empty read leaves one empty token, so the read itself is checked and
                         // that camera is skipped.
@@ -258,8 +251,8 @@ namespace USB2550HidTest.Forms
                             ExtenBuf[dwLength] = Convert.ToByte(tmpValue);
                             dwLength = dwLength + 1;
                         }
-                        StringBuilder sbDevId = new StringBuilder(sbDeviceId.Length);
-                        sbDevId.Append(sbDeviceId);
+                        StringBuilder sbDevId = new StringBuilder(strDeviceId.Length);
+                        sbDevId.Append(strDeviceId);
                         UVCDeviceControl.SetExtensionUnit(sbDevId, (int)ValmenoXuId.VALMENO_XU_LED_SET, ExtenBuf, dwLength);
                         Thread.Sleep(500);                    
                     }
@@ -296,13 +289,13 @@ namespace USB2550HidTest.Forms
                     // past the buffer and throw, and the catch then returns an empty string.
                     for (int i = 0; i < ExtensionLen; i++)
                     {
-                        String itemext = Convert.ToInt32(ExtensionBuf[i]).ToString("X");
+                        String itemext = ExtensionBuf[i].ToString("X");
                         if (!String.IsNullOrWhiteSpace(strExtension))
                         {
                             // Bytes are written as uppercase hex with no zero padding and joined
                             // by single spaces, e.g. bytes 0x05, 0x1A, 0x00 give "5 1A 0"; callers
                             // split on ' ' and parse each token back with base 16.
-                            strExtension = strExtension = string.Format("{0} {1}", strExtension, itemext); 
+                            strExtension = string.Format("{0} {1}", strExtension, itemext); 
                         }
                         else
                         {
