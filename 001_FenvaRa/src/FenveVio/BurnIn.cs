@@ -95,7 +95,6 @@ namespace FenveVio
                     throw new Exception("Null process.");
                 }
 
-                long nBinLength = oBurnToolFileInfo.Length;
                 LogFile("Start Burn ========================");
                 // EndOfStream and ReadLine block until the tool writes a line or closes its
                 // output. There is no timeout here.

@@ -75,13 +75,13 @@ namespace FenvaRa.UVCExtension
                     if (s != null && s.Length > 0)
                     {
                         String strExtension = GetExtensionUnit(s, 11);
-                        String[] Array = strExtension.Split(' ');
-                        if (Array.Length >= 2)
+                        String[] strBytes = strExtension.Split(' ');
+                        if (strBytes.Length >= 2)
                         {
-                            Array[1] = "0";
+                            strBytes[1] = "0";
                             byte[] ArrayByte = new Byte[1024];
                             int i = 0;
-                            foreach (String s1 in Array)
+                            foreach (String s1 in strBytes)
                             {
                                 if (s1.Length > 0 && s1 != null)
                                 {
@@ -117,10 +117,10 @@ namespace FenvaRa.UVCExtension
                     if (s != null && s.Length > 0)
                     {
                         String strExtension = GetExtensionUnit(s, 12);
-                        String[] Array = strExtension.Split(' ');
-                        if (Array.Length >= 28)
+                        String[] strBytes = strExtension.Split(' ');
+                        if (strBytes.Length >= 28)
                         {
-                            int nVendorVersion = Convert.ToInt32(Array[22], 16);
+                            int nVendorVersion = Convert.ToInt32(strBytes[22], 16);
                             if (nVendorVersion < 10)
                             {
                                 strVersion = strVersion + "0" + nVendorVersion;
@@ -130,7 +130,7 @@ namespace FenvaRa.UVCExtension
                                 strVersion = strVersion + nVendorVersion;   
                             }
 
-                            nVendorVersion = Convert.ToInt32(Array[23], 16);
+                            nVendorVersion = Convert.ToInt32(strBytes[23], 16);
                             if (nVendorVersion < 10)
                             {
                                 strVersion = strVersion + ".0" + nVendorVersion;
@@ -140,7 +140,7 @@ namespace FenvaRa.UVCExtension
                                 strVersion = strVersion + "." + nVendorVersion;
                             }
 
-                            nVendorVersion = Convert.ToInt32(Array[24], 16);
+                            nVendorVersion = Convert.ToInt32(strBytes[24], 16);
                             if (nVendorVersion < 10)
                             {
                                 strVersion = strVersion + ".0" + nVendorVersion;
@@ -150,7 +150,7 @@ namespace FenvaRa.UVCExtension
                                 strVersion = strVersion + "." + nVendorVersion ;
                             }
 
-                            nVendorVersion = Convert.ToInt32(Array[25], 16);
+                            nVendorVersion = Convert.ToInt32(strBytes[25], 16);
                             if (nVendorVersion < 10)
                             {
                                 strVersion = strVersion + ".0" + nVendorVersion;                                
@@ -187,13 +187,13 @@ namespace FenvaRa.UVCExtension
                     if (s != null && s.Length > 0)
                     {
                         String strExtension = GetExtensionUnit(s, 11);
-                        String[] Array = strExtension.Split(' ');
+                        String[] strBytes = strExtension.Split(' ');
                         if (strExtension.Length > 0)
                         {
-                            Array[0] = "80";
+                            strBytes[0] = "80";
                             byte[] ArrayByte = new Byte[1024];
                             int i = 0;
-                            foreach (String s1 in Array)
+                            foreach (String s1 in strBytes)
                             {
                                 if (s1.Length > 0 && s1 != null)
                                 {
@@ -245,7 +245,7 @@ namespace FenvaRa.UVCExtension
 
                 for (int j = 0; j < i; j++)
                 {
-                    string s = Convert.ToInt32(ArrayByte[j]).ToString("X");
+                    string s = ArrayByte[j].ToString("X");
 
                     if (!string.IsNullOrWhiteSpace(strExtensionValue))
                     {
